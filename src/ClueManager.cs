@@ -39,7 +39,7 @@ public class ClueManager : Singleton<ClueManager> {
     /// A null exclude set means nothing is left out. A maxCount larger than the number of
     /// candidates returns every candidate, in shuffled order.
     /// </summary>
-    public Clue[] GetRandomCluesForGod(GodType god, int maxCount, HashSet<Clue> exclude) {
+    public Clue[] GetRandomCluesForGod(GodType god, int maxCount, HashSet<Clue> exclude = null) {
 		List<Clue> clues = GetAllCluesForGod(god).Where(clue => exclude == null || !exclude.Contains(clue)).ToList();
 		List.Shuffle(clues);
 		return clues.Take(maxCount).ToArray();

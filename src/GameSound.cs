@@ -1,0 +1,10 @@
+public enum GameSound {
+    Ambiant,
+    Footsteps,
+    ClockTick,
+    ClockRing,
+    GodScare,
+    GodDoorOpen,
+    PickupHoldableObject,
+    DropHoldableObject
+}

@@ -1,0 +1,6 @@
+public enum GodType {
+    Health,
+    Peace,
+    NothingEverHappens,
+    Freedom
+}
