@@ -44,8 +44,9 @@ public class Rats : MonoBehaviour {
         var particles = new ParticleSystem.Particle[particleSystem.particleCount];
 
         // GetParticles fills the buffer and returns how many are alive, which is never more than
-        // the buffer size.
-        for (int i = 0; i < particleSystem.GetParticles(particles); ++i) {
+        // the buffer size. It is called once: each call fills the buffer again over the changes.
+        int count = particleSystem.GetParticles(particles);
+        for (int i = 0; i < count; ++i) {
             var d = center - particles[i].position;
             if (d.sqrMagnitude < sqRadius)
                 continue;
