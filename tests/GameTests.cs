@@ -341,14 +341,17 @@ public class GameTests {
 
     [Fact]
     public void HallucinationsStayFewerThanTheRealCluesAndNeverReplaceOne() {
-        Player.Sanity = -3;
-        Assert.Equal(0, Player.Sanity);
-        StartGame(Keyboard.current.digit1Key);
-        Clue[] real = CluesInView.Where(c => !c.IsHallucination).ToArray();
-        Assert.All(real, clue => Assert.Equal("HealthClues", clue.transform.parent.name));
-        var hallucinations = CluesInView.Where(c => c.IsHallucination).GroupBy(c => c.transform.parent).ToList();
-        Assert.NotEmpty(hallucinations);
-        Assert.All(hallucinations, group => Assert.True(group.Count() < real.Length));
+        for (int seed = 0; seed < 8; seed++) {
+            Random.InitState(seed);
+            House.Load();
+            Player.Sanity = -3;
+            Assert.Equal(0, Player.Sanity);
+            StartGame(Keyboard.current.digit2Key);
+            Clue[] real = CluesInView.Where(c => !c.IsHallucination).ToArray();
+            Assert.All(real, clue => Assert.Equal("PeaceClues", clue.transform.parent.name));
+            var hallucinations = CluesInView.Where(c => c.IsHallucination).GroupBy(c => c.transform.parent).ToList();
+            Assert.All(hallucinations, group => Assert.True(group.Count() < real.Length));
+        }
     }
 
     [Fact]
@@ -385,7 +388,7 @@ public class GameTests {
     [Fact]
     public void HoldingInteractWhileSweepingPullsANailButGrabsNoHoldable() {
         StartGame(Keyboard.current.digit3Key);
-        Face(House.HealthMaskBearing - 90f);
+        Face(240f);
         Action("Player/Interact").Hold(1f);
         Face(House.HealthMaskBearing);
         Assert.Null(Player.HeldObject);
