@@ -93,7 +93,7 @@ public static class Program {
         Camera camera = Camera.main;
         Interactable target = player.interactionZone.GetClosestInteractable();
         var highlighted = Object.FindObjectsByType<MeshRenderer>(FindObjectsInactive.Exclude, FindObjectsSortMode.None)
-            .Where(r => r.materials.Contains(House.Highlight)).Select(r => r.name);
+            .Where(r => r.materials.Contains(House.Highlight)).Select(r => r.name).DefaultIfEmpty("nothing");
         Console.WriteLine($"player at {player.transform.position}, view {camera.transform.eulerAngles}, sanity {player.Sanity}/{player.MaxSanity}");
         Console.WriteLine($"target {target?.name ?? "none"}, highlighted {string.Join(", ", highlighted)}, held {player.HeldObject?.name ?? "nothing"}, mask overlay {(Object.FindAnyObjectByType<Canvas>() != null ? "on" : "off")}");
         var lights = Object.FindObjectsByType<Light>(FindObjectsInactive.Include, FindObjectsSortMode.None);
