@@ -92,18 +92,18 @@ public static class Program {
         }
         Camera camera = Camera.main;
         Interactable target = player.interactionZone.GetClosestInteractable();
-        var highlighted = Object.FindObjectsByType<MeshRenderer>(FindObjectsInactive.Exclude, FindObjectsSortMode.None)
+        var highlighted = InScene<MeshRenderer>()
             .Where(r => r.materials.Contains(House.Highlight)).Select(r => r.name).DefaultIfEmpty("nothing");
         Console.WriteLine($"player at {player.transform.position}, view {camera.transform.eulerAngles}, sanity {player.Sanity}/{player.MaxSanity}");
         Console.WriteLine($"target {target?.name ?? "none"}, highlighted {string.Join(", ", highlighted)}, held {player.HeldObject?.name ?? "nothing"}, mask overlay {(Object.FindAnyObjectByType<Canvas>() != null ? "on" : "off")}");
         var lights = Object.FindObjectsByType<Light>(FindObjectsInactive.Include, FindObjectsSortMode.None);
         Console.WriteLine($"lights {(lights.Any(l => l.gameObject.activeInHierarchy) ? "on" : "off")}, clock {RoundManager.Instance.Timer.GetProgress():0%}, game {(RoundManager.Instance.GameStarted ? "started" : "not started")}");
-        Console.WriteLine("clues: " + string.Join(", ", Object.FindObjectsByType<Clue>(FindObjectsInactive.Exclude, FindObjectsSortMode.None).Select(c => c.name)));
-        var doors = Object.FindObjectsByType<Door>(FindObjectsInactive.Exclude, FindObjectsSortMode.None).Select(d => $"{d.name} {(d.IsOpen ? "open" : "closed")}");
-        var drawers = Object.FindObjectsByType<Drawer>(FindObjectsInactive.Exclude, FindObjectsSortMode.None).Select(d => $"{d.name} {(d.IsOpen ? "open" : "closed")}");
-        var nails = Object.FindObjectsByType<Nail>(FindObjectsInactive.Exclude, FindObjectsSortMode.None).Select(n => $"{n.name} {(n.GetComponent<Interactable>() == null ? "out" : "in")}");
+        Console.WriteLine("clues: " + string.Join(", ", InScene<Clue>().Select(c => c.name)));
+        var doors = InScene<Door>().Select(d => (d.name, d.IsOpen)).Concat(InScene<Drawer>().Select(d => (d.name, d.IsOpen)))
+            .Select(d => $"{d.name} {(d.IsOpen ? "open" : "closed")}");
+        var nails = InScene<Nail>().Select(n => $"{n.name} {(n.GetComponent<Interactable>() == null ? "out" : "in")}");
         var board = Object.FindAnyObjectByType<Board>();
-        Console.WriteLine($"{string.Join(", ", doors.Concat(drawers))}; board {(board == null ? "gone" : board.rigidbody.isKinematic ? "attached" : "fallen")}; {string.Join(", ", nails)}");
+        Console.WriteLine($"{string.Join(", ", doors)}; board {(board == null ? "gone" : board.rigidbody.isKinematic ? "attached" : "fallen")}; {string.Join(", ", nails)}");
         var pauseScreen = Object.FindAnyObjectByType<PauseScreen>();
         var rats = Object.FindAnyObjectByType<Rats>();
         var particles = new ParticleSystem.Particle[rats.particleSystem.particleCount];
@@ -111,4 +111,6 @@ public static class Program {
         Vector3 centre = rats.transform.position + rats.particleSystem.shape.position;
         Console.WriteLine($"pause screen {(pauseScreen != null ? "shown" : "hidden")}, farthest rat {particles.Max(p => Vector3.Distance(p.position, centre)):0.00} from the centre");
     }
+
+    private static T[] InScene<T>() where T : Object => Object.FindObjectsByType<T>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
 }
