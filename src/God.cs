@@ -17,11 +17,14 @@ public class God : MonoBehaviour
     {
         // Objects torn down during application quit must not fire OnDestroyed, or a new round
         // would start while quitting.
-        Application.quitting += () => isQuitting = true;
+        Application.quitting += OnQuitting;
     }
+
+    private void OnQuitting() => isQuitting = true;
 
     private void OnDestroy()
     {
+        Application.quitting -= OnQuitting;
         if (isQuitting)
         {
             return;

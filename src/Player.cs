@@ -182,15 +182,13 @@ public class Player : Singleton<Player>
         velocity += dvz + dvx;
         velocity = Vector3.ClampMagnitude(velocity, maxMoveSpeed);
 
-        // With no input, velocity is divided by acceleration times the fixed step; at acceleration
-        // 1 and a 0.02 step that multiplies velocity by 50, and a zero product is skipped to avoid
-        // dividing by zero.
+        // With no input, the speed drops by acceleration times the fixed step until it reaches zero.
         if (input.sqrMagnitude == 0)
         {
             float deceleration = acceleration * Time.fixedDeltaTime;
             if (deceleration > 0)
             {
-                velocity /= deceleration;
+                velocity = Vector3.MoveTowards(velocity, Vector3.zero, deceleration);
             }
         }
 
@@ -260,11 +258,11 @@ public class Player : Singleton<Player>
 
         interactable.OnInteractionStarted.Invoke();
         currentInteractable = interactable;
-        // Leaving view ends the interaction even if the button is still held; the null check
-        // covers release having ended it first.
+        // Leaving view ends the interaction even if the button is still held; the check covers
+        // release having ended it first, or another interaction having begun since.
         currentInteractable.OnExitedPlayerView.AddListenerOneTime(() =>
         {
-            if (currentInteractable == null) return;
+            if (currentInteractable != interactable) return;
             currentInteractable.OnInteractionStopped.Invoke();
             currentInteractable = null;
         });

@@ -151,6 +151,11 @@ namespace UnityEngine {
 
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 
+        public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta) {
+            Vector3 toTarget = target - current;
+            return toTarget.magnitude <= maxDistanceDelta ? target : current + toTarget.normalized * maxDistanceDelta;
+        }
+
         public static Vector3 ClampMagnitude(Vector3 vector, float maxLength) {
             return vector.sqrMagnitude > maxLength * maxLength ? vector.normalized * maxLength : vector;
         }

@@ -186,8 +186,10 @@ public class GameTests {
         PlayerLoop.Run(1f);
         Assert.True(Vector3.Distance(House.At(240f, 2f), Player.transform.position) < 0.1f);
         Assert.True(AudioManager.Instance.GetSource(GameSound.Footsteps).isPlaying);
+        Player.acceleration = 1f;
         Action("Player/Move").Release();
-        PlayerLoop.Run(0.5f);
+        PlayerLoop.Run(2.1f);
+        Assert.True(Vector3.Distance(House.At(240f, 4f), Player.transform.position) < 0.1f);
         Assert.False(AudioManager.Instance.GetSource(GameSound.Footsteps).isPlaying);
     }
 
