@@ -215,11 +215,9 @@ public class Player : Singleton<Player>
         // Pitch is limited to plus or minus 80 degrees so the view cannot flip over the top.
         cameraXRot = Mathf.Clamp(cameraXRot, -80, 80);
 
-        Vector3 rot = camera.transform.localEulerAngles;
-        rot.x = cameraXRot;
-        // rot is overwritten by the body's angles, so the body receives only the yaw and the
-        // camera is rebuilt from pitch, yaw and the body's roll.
-        rot = transform.localEulerAngles;
+        // The body receives only the yaw, and the camera is rebuilt from pitch, yaw and the body's
+        // roll.
+        Vector3 rot = transform.localEulerAngles;
         rot.y = cameraYRot;
 
         transform.localEulerAngles = rot;
