@@ -160,7 +160,7 @@ public class RoundManager : Singleton<RoundManager>
             }
             if (realClues.Length > 0)
             {
-                Debug.Log($"Real clues this round:", gameObject);
+                Debug.Log("Real clues this round:", gameObject);
                 foreach (var clue in realClues)
                 {
                     Debug.Log(clue.gameObject.name, clue.gameObject);
@@ -169,15 +169,14 @@ public class RoundManager : Singleton<RoundManager>
 
             foreach (GodType godType in Enum.GetValues(typeof(GodType)))
             {
-                // This holds lost sanity, not sanity; at full sanity it is zero, so no
-                // hallucinations appear.
-                int sanity = Player.Instance.MaxSanity - Player.Instance.Sanity;
+                // At full sanity it is zero, so no hallucinations appear.
+                int lostSanity = Player.Instance.MaxSanity - Player.Instance.Sanity;
                 // Hallucinations per god stay below the real clue count; with 4 real clues and 5
                 // sanity lost, up to 3 per god.
-                int numberOfClues = Math.Min(sanity, realClues.Length - 1);
+                int maxHallucinations = Math.Min(lostSanity, realClues.Length - 1);
 
                 // Real clues are excluded so a real clue is never relabelled as a hallucination.
-                var hallucinations = Singleton<ClueManager>.Instance.GetRandomCluesForGod(godType, UnityEngine.Random.Range(0, numberOfClues + 1), realClues.ToHashSet());
+                var hallucinations = Singleton<ClueManager>.Instance.GetRandomCluesForGod(godType, UnityEngine.Random.Range(0, maxHallucinations + 1), realClues.ToHashSet());
                 foreach (var clue in hallucinations)
                 {
                     clue.gameObject.SetActive(true);
