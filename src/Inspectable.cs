@@ -101,10 +101,10 @@ public class Inspectable : MonoBehaviour {
     }
 
     private Transform GetInspectingContainer() {
-        var inspectCont = Camera.main.GetComponent<OurCamera>().InspectingContainer;
-        if (inspectCont == null) {
+        var inspectingContainer = Camera.main.GetComponent<OurCamera>().InspectingContainer;
+        if (inspectingContainer == null) {
             throw new System.Exception("Cannot find inspecting container");
         }
-        return inspectCont;
+        return inspectingContainer;
     }
 }
